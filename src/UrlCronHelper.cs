@@ -106,7 +106,7 @@ namespace InstallTools
                 Console.WriteLine("Exception Occurred :{0},{1}", ex.Message, ex.StackTrace.ToString());
             }
 
-            proc.Exited += UpdateService;
+            UpdateService(sender, e);
         }
 
         public static void UpdateService(object sender,EventArgs e)
