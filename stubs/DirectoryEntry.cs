@@ -150,11 +150,6 @@ namespace System.DirectoryServices
         /// </summary>
         public object this[int index]
         {
-            get
-            {
-                string[] list = Value as string[];
-                return list == null ? Value : list[index];
-            }
             set
             {
                 string[] list = Value as string[];

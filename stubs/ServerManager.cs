@@ -3,7 +3,6 @@
 // HKLM\SOFTWARE\Microsoft\InetStp\Metabase\W3SVC\AppPools\NAME, the same one that the
 // DirectoryEntry stand-in writes.
 using Microsoft.Win32;
-using System;
 using System.Collections.Generic;
 
 namespace Microsoft.Web.Administration
@@ -69,7 +68,6 @@ namespace Microsoft.Web.Administration
 
         public ManagedPipelineMode ManagedPipelineMode
         {
-            get { return (ManagedPipelineMode)Convert.ToInt32(key.GetValue("ManagedPipelineMode", 0)); }
             set { key.SetValue("ManagedPipelineMode", (int)value); }
         }
     }
