@@ -18,10 +18,13 @@ namespace InstallTools
             string registData;  //注册表中的路径    
             registData = "SOFTWARE\\Microsoft\\.NETFramework\\v4.0.30319\\SKUs";
             bool isNextnet = false;
-            // The key is opened writable, so this needs admin rights; if the key is missing,
-            // aimKey is null and GetSubKeyNames throws.
-            using (RegistryKey aimKey = Registry.LocalMachine.OpenSubKey(registData, true))
+            // The key is opened read-only, so no admin rights are needed; a missing key gives false.
+            using (RegistryKey aimKey = Registry.LocalMachine.OpenSubKey(registData, false))
             {
+                if (aimKey == null)
+                {
+                    return false;
+                }
                 string[] str = aimKey.GetSubKeyNames();
                 for (int i = 0; i < str.Length; i++)
                 {

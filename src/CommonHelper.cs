@@ -112,9 +112,11 @@ namespace InstallTools
         /// </summary>
         public static string GetProductName()
         {
-            RegistryKey registry = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows NT\CurrentVersion");
-            // Throws if the key or value is absent.
-            return registry.GetValue("ProductName").ToString();
+            using (RegistryKey registry = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows NT\CurrentVersion"))
+            {
+                // Throws if the key or value is absent.
+                return registry.GetValue("ProductName").ToString();
+            }
         }
 
 

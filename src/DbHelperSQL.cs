@@ -97,8 +97,12 @@ namespace InstallTools
                 SqlCommand cmd = new SqlCommand(strSql, connection);
                 cmd.Parameters.AddRange(paras);
                 connection.Open();
-                // A null result from a NULL or empty query turns into 0 via Convert, not -1.
-                id = Convert.ToInt32(cmd.ExecuteScalar());
+                // A NULL or empty result keeps -1.
+                object result = cmd.ExecuteScalar();
+                if (result != null && result != DBNull.Value)
+                {
+                    id = Convert.ToInt32(result);
+                }
             }
             return id;
         }
@@ -112,7 +116,7 @@ namespace InstallTools
         {
             // Names go in bracketed and quoted, e.g. dbName a]b becomes [a]]b] and files a]b.mdf;
             // size is in MB, and the log grows by 1 MB.
-            string sQLStringWithDB = string.Format("CREATE DATABASE {1} on primary (name={1},filename='{0}\\{2}.mdf',size=5, maxsize=10,filegrowth=10%) log on (name={3},filename='{0}\\{2}_log.ldf',size=3,filegrowth=1)",
+            string sQLStringWithDB = string.Format("CREATE DATABASE {1} on primary (name={1},filename='{0}\\{2}.mdf',size=5, maxsize=unlimited,filegrowth=10%) log on (name={3},filename='{0}\\{2}_log.ldf',size=3,filegrowth=1)",
                 QuoteLiteral(path), QuoteIdentifier(dbName), QuoteLiteral(dbName), QuoteIdentifier(dbName + "_log"));
             try
             {

@@ -31,9 +31,11 @@ namespace InstallTools
             XmlElement root = doc.DocumentElement;
             // Throws if no node matches sys; only the first match is used.
             url = root.SelectNodes(sys)[0].InnerText.Trim();
-            WebClient client = new WebClient();
-            // Saves as filePath\sys.zip, overwriting any existing file.
-            client.DownloadFile(url, string.Format(@"{0}\{1}.zip", filePath, sys));
+            using (WebClient client = new WebClient())
+            {
+                // Saves as filePath\sys.zip, overwriting any existing file.
+                client.DownloadFile(url, string.Format(@"{0}\{1}.zip", filePath, sys));
+            }
         }
     }
 }

@@ -17,8 +17,11 @@ namespace InstallTools
             //解压CRON
             DownloadHelper.WriteFileBlock(path, "UrlCron");
 
-            // UNZipFile returns false instead of throwing. The steps below run either way.
-            SharpZipLib.UNZipFile(string.Format("{0}\\UrlCron.zip", path), path);
+            // UNZipFile returns false instead of throwing; setup stops there and reports it.
+            if (!SharpZipLib.UNZipFile(string.Format("{0}\\UrlCron.zip", path), path))
+            {
+                throw new IOException("解压UrlCron.zip失败");
+            }
 
             File.Delete(string.Format("{0}\\UrlCron.zip", path));
             //生成cron.ini
@@ -40,6 +43,7 @@ namespace InstallTools
                 proc.StartInfo.UseShellExecute = true;//显示
                 proc.Start();
                 proc.WaitForExit();//等待执行结束
+                proc.Dispose();
             }
             catch (Exception ex)
             {
@@ -58,6 +62,7 @@ namespace InstallTools
                 proc.StartInfo.CreateNoWindow = true;//不显示DOS窗口
                 proc.Start();
                 proc.WaitForExit();//等待执行结束
+                proc.Dispose();
             }
             catch (Exception ex)
             {
@@ -100,6 +105,7 @@ namespace InstallTools
                 proc.StartInfo.CreateNoWindow = true;
                 proc.Start();
                 proc.WaitForExit();//等待执行结束
+                proc.Dispose();
             }
             catch (Exception ex)
             {

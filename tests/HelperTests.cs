@@ -66,6 +66,7 @@ namespace InstallTools.Tests
         {
             const string skus = @"SOFTWARE\Microsoft\.NETFramework\v4.0.30319\SKUs";
             Registry.LocalMachine.DeleteSubKeyTree(skus, false);
+            Assert.False(CheckDbNet.GetRegistData());
             Registry.LocalMachine.CreateSubKey(skus + @"\.NETFramework,Version=v4.5").Close();
             Assert.False(CheckDbNet.GetRegistData());
             Registry.LocalMachine.CreateSubKey(skus + @"\.NETFramework,Version=v4.6.1").Close();
