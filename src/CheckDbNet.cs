@@ -13,11 +13,10 @@ namespace InstallTools
         /// <summary>
         /// 检测是否安装了Net 4.6以上
         /// </summary>
-        public static bool GetRegistData()
+        public static bool IsNet46Installed()
         {
-            string registData;  //注册表中的路径    
-            registData = "SOFTWARE\\Microsoft\\.NETFramework\\v4.0.30319\\SKUs";
-            bool isNextnet = false;
+            string registData = "SOFTWARE\\Microsoft\\.NETFramework\\v4.0.30319\\SKUs";  //注册表中的路径
+            bool isNet46 = false;
             // The key is opened read-only, so no admin rights are needed; a missing key gives false.
             using (RegistryKey aimKey = Registry.LocalMachine.OpenSubKey(registData, false))
             {
@@ -33,10 +32,10 @@ namespace InstallTools
                     // gives 0 and does not count.
                     if (str[i].IndexOf("v4.6") > 0 || str[i].IndexOf("v4.7") > 0)
                     {
-                        isNextnet = true;
+                        isNet46 = true;
                     }
                 }
-                return isNextnet;
+                return isNet46;
             }
         }
 
@@ -63,7 +62,7 @@ namespace InstallTools
         /// <summary>
         /// 检测是否安装了IIS
         /// </summary>
-        public static bool IISyes()
+        public static bool IsIISInstalled()
         {
             string iisservice = @"SYSTEM\CurrentControlSet\services\IISADMIN";
             try
@@ -83,16 +82,16 @@ namespace InstallTools
         /// <summary>
         /// 检测是否安装了URL重写
         /// </summary>
-        public static bool IisRewrite()
+        public static bool IsRewriteInstalled()
         {
-            string iisstate = @"SOFTWARE\Microsoft\IIS Extensions\URL Rewrite";
+            string rewritePath = @"SOFTWARE\Microsoft\IIS Extensions\URL Rewrite";
             try
             {
-                using (RegistryKey Rewrite = Registry.LocalMachine.OpenSubKey(iisstate, false))
+                using (RegistryKey rewriteKey = Registry.LocalMachine.OpenSubKey(rewritePath, false))
                 {
                     // A null key means the extension is absent; any access error is also reported
                     // as absent.
-                    return Rewrite != null;
+                    return rewriteKey != null;
                 }
             }
             catch

@@ -105,10 +105,10 @@ namespace InstallTools
         private void Check(object sender, EventArgs e)
         {
             Step("操作系统", () => CommonHelper.GetProductName());
-            Step(".NET 4.6以上", () => CheckDbNet.GetRegistData());
+            Step(".NET 4.6以上", () => CheckDbNet.IsNet46Installed());
             Step("SQL Server", () => CheckDbNet.IsServiceInstalled());
-            Step("IIS", () => CheckDbNet.IISyes() + " " + IISHelper.GetIIsVersion());
-            Step("URL重写", () => CheckDbNet.IisRewrite());
+            Step("IIS", () => CheckDbNet.IsIISInstalled() + " " + IISHelper.GetIIsVersion());
+            Step("URL重写", () => CheckDbNet.IsRewriteInstalled());
         }
 
         /// <summary>

@@ -66,14 +66,14 @@ namespace InstallTools.Tests
         {
             const string skus = @"SOFTWARE\Microsoft\.NETFramework\v4.0.30319\SKUs";
             Registry.LocalMachine.DeleteSubKeyTree(skus, false);
-            Assert.False(CheckDbNet.GetRegistData());
+            Assert.False(CheckDbNet.IsNet46Installed());
             Registry.LocalMachine.CreateSubKey(skus + @"\.NETFramework,Version=v4.5").Close();
-            Assert.False(CheckDbNet.GetRegistData());
+            Assert.False(CheckDbNet.IsNet46Installed());
             Registry.LocalMachine.CreateSubKey(skus + @"\.NETFramework,Version=v4.6.1").Close();
-            Assert.True(CheckDbNet.GetRegistData());
+            Assert.True(CheckDbNet.IsNet46Installed());
             Registry.LocalMachine.DeleteSubKeyTree(skus + @"\.NETFramework,Version=v4.6.1");
             Registry.LocalMachine.CreateSubKey(skus + @"\.NETFramework,Version=v4.7.2").Close();
-            Assert.True(CheckDbNet.GetRegistData());
+            Assert.True(CheckDbNet.IsNet46Installed());
         }
 
         [Fact]
@@ -83,12 +83,12 @@ namespace InstallTools.Tests
             const string rewrite = @"SOFTWARE\Microsoft\IIS Extensions\URL Rewrite";
             Registry.LocalMachine.DeleteSubKeyTree(iis, false);
             Registry.LocalMachine.DeleteSubKeyTree(rewrite, false);
-            Assert.False(CheckDbNet.IISyes());
-            Assert.False(CheckDbNet.IisRewrite());
+            Assert.False(CheckDbNet.IsIISInstalled());
+            Assert.False(CheckDbNet.IsRewriteInstalled());
             Registry.LocalMachine.CreateSubKey(iis).Close();
             Registry.LocalMachine.CreateSubKey(rewrite).Close();
-            Assert.True(CheckDbNet.IISyes());
-            Assert.True(CheckDbNet.IisRewrite());
+            Assert.True(CheckDbNet.IsIISInstalled());
+            Assert.True(CheckDbNet.IsRewriteInstalled());
         }
 
         [Fact]
