@@ -10,7 +10,7 @@ namespace InstallTools
         /// <summary>
         /// When true, new pools get CLR v2.0; otherwise they get v4.0.
         /// </summary>
-        public static bool PangDuan { get; set; }
+        public static bool UseClr2 { get; set; }
 
         /// <summary>
         /// 获取IIS版本
@@ -20,8 +20,7 @@ namespace InstallTools
             try
             {
                 DirectoryEntry entry = new DirectoryEntry("IIS://localhost/W3SVC/INFO");
-                string Version = entry.Properties["MajorIISVersionNumber"].Value.ToString();
-                return Version;
+                return entry.Properties["MajorIISVersionNumber"].Value.ToString();
             }
             catch
             {
@@ -38,8 +37,7 @@ namespace InstallTools
         {
             try
             {
-                DirectoryEntry rootEntry;
-                rootEntry = new DirectoryEntry("IIS://localhost/W3SVC");
+                DirectoryEntry rootEntry = new DirectoryEntry("IIS://localhost/W3SVC");
                 int iWebSiteID = 1;
                 // The new site ID is one past the highest existing ID, e.g. existing sites 1 and 3
                 // give 4.
@@ -55,8 +53,7 @@ namespace InstallTools
                     }
                 }
 
-                DirectoryEntry ChildEntry;
-                ChildEntry = (DirectoryEntry)rootEntry.Invoke("Create", "IIsWebServer", iWebSiteID);
+                DirectoryEntry ChildEntry = (DirectoryEntry)rootEntry.Invoke("Create", "IIsWebServer", iWebSiteID);
                 ChildEntry.Invoke("Put", "ServerComment", webSiteName);
                 ChildEntry.Invoke("Put", "KeyType", "IIsWebServer");
                 ChildEntry.Invoke("Put", "ServerState", 2);
@@ -68,8 +65,7 @@ namespace InstallTools
                 // The binding is added after SetInfo and is saved only by the final CommitChanges.
                 ChildEntry.Properties["ServerBindings"].Add(ServerBindings);
 
-                DirectoryEntry vDirEntry;
-                vDirEntry = ChildEntry.Children.Add("Root", "IISWebVirtualDir");
+                DirectoryEntry vDirEntry = ChildEntry.Children.Add("Root", "IISWebVirtualDir");
                 vDirEntry.Properties["AppIsolated"][0] = 2;
                 vDirEntry.Properties["Path"][0] = physicalPath;
                 // Needs an existing site; 513 is written as given.
@@ -121,7 +117,7 @@ namespace InstallTools
                         childEntry.Invoke("SetInfo", null);
                         childEntry.CommitChanges();
                         AppPoolsEntry.CommitChanges();
-                        if (PangDuan)
+                        if (UseClr2)
                         {
                             if (Convert.ToInt32(GetIIsVersion()) > 6)
                             {
@@ -165,8 +161,7 @@ namespace InstallTools
         private static bool IsAppPoolName(string AppPoolName)
         {
             bool Flag = false;
-            DirectoryEntry AppPoolsEntry;
-            AppPoolsEntry = new DirectoryEntry("IIS://localhost/W3SVC/AppPools");
+            DirectoryEntry AppPoolsEntry = new DirectoryEntry("IIS://localhost/W3SVC/AppPools");
             foreach (DirectoryEntry Entry in AppPoolsEntry.Children)
             {
                 if (Entry.Name.Equals(AppPoolName))

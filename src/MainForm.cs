@@ -146,7 +146,7 @@ namespace InstallTools
                 DbHelperSQL.strConn = "Data source = .;Integrated Security = SSPI;database=" + data.DBName;
                 return DbHelperSQL.CreateIDCSystemDBUser(data.DBUser, data.DBPwd, data.DBName);
             });
-            IISHelper.PangDuan = chkClr2.Checked;
+            IISHelper.UseClr2 = chkClr2.Checked;
             string pool = string.Empty;
             Step("创建应用程序池", () => pool = IISHelper.CreateAppPool(system, data.IISUser, data.IISPwd));
             Step("创建IIS站点", () => IISHelper.CreateWebSite(system, data.WebPath, data.GetServerBindings(), pool, data.IISUser, data.IISPwd));

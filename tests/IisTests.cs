@@ -51,14 +51,14 @@ namespace InstallTools.Tests
             Assert.Equal("secret", Read(@"\AppPools\IDCSystem", "WAMUserPass"));
             Assert.Equal("3", Read(@"\AppPools\IDCSystem", "AppPoolIdentityType"));
             Assert.Equal("v4.0", Read(@"\AppPools\IDCSystem", "ManagedRuntimeVersion"));
-            IISHelper.PangDuan = true;
+            IISHelper.UseClr2 = true;
             try
             {
                 Assert.Equal("RDataCenter", IISHelper.CreateAppPool("RDataCenter", "iisuser", "secret"));
             }
             finally
             {
-                IISHelper.PangDuan = false;
+                IISHelper.UseClr2 = false;
             }
             Assert.Equal("v2.0", Read(@"\AppPools\RDataCenter", "ManagedRuntimeVersion"));
         }
