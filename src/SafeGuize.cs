@@ -7,13 +7,13 @@ namespace InstallTools
     class SafeGuize
     {
         /// <summary>
-        /// Both must be set before Fallwall. Each is written verbatim into the LPort field of a
+        /// Both must be set before SetFirewall. Each is written verbatim into the LPort field of a
         /// firewall rule.
         /// </summary>
         public static string Ports { get; set; }
         public static string Iisport { get; set; }
 
-        public static void Fallwall()
+        public static void SetFirewall()
         {
             // MpsSvc is the Windows Firewall service. It is started only when fully stopped, and
             // WaitForStatus has no timeout.
@@ -33,14 +33,14 @@ namespace InstallTools
                 // if the key is absent, which then throws here.
                 registryKey.SetValue("Start", 2);
             }
-            string registriedPth = @"SYSTEM\CurrentControlSet\services\SharedAccess\Parameters\FirewallPolicy\FirewallRules";
-            using (RegistryKey Register = Registry.LocalMachine.OpenSubKey(registriedPth, true))
+            string rulesPath = @"SYSTEM\CurrentControlSet\services\SharedAccess\Parameters\FirewallPolicy\FirewallRules";
+            using (RegistryKey rulesKey = Registry.LocalMachine.OpenSubKey(rulesPath, true))
             {
                 // Each value replaces the built-in rule of the same name. As written, Active=FALSE
                 // stores the rule disabled, with only its port changed.
-                Register.SetValue("RemoteDesktop-In-TCP", "v2.10|Action=Allow|Active=FALSE|Dir=In|Protocol=6|LPort=" + Ports + "|App=System|Name=@FirewallAPI.dll,-28753|Desc=@FirewallAPI.dll,-28756|EmbedCtxt=@FirewallAPI.dll,-28752|");
-                Register.SetValue("RemoteDesktop-UserMode-In-TCP", "v2.10|Action=Allow|Active=FALSE|Dir=In|Protocol=6|LPort=" + Ports + "|App=%SystemRoot%\\system32\\svchost.exe|Svc=termservice|Name=@FirewallAPI.dll,-28853|Desc=@FirewallAPI.dll,-28856|EmbedCtxt=@FirewallAPI.dll,-28852|");
-                Register.SetValue("IIS-WebServerRole-HTTP-In-TCP", "v2.10|Action=Allow|Active=FALSE|Dir=In|Protocol=6|LPort=" + Iisport +@"|App=System|Name=@%windir%\system32\inetsrv\iisres.dll,-30500|Desc=@%windir%\system32\inetsrv\iisres.dll,-30510|EmbedCtxt=@%windir%\system32\inetsrv\iisres.dll,-30501|");
+                rulesKey.SetValue("RemoteDesktop-In-TCP", "v2.10|Action=Allow|Active=FALSE|Dir=In|Protocol=6|LPort=" + Ports + "|App=System|Name=@FirewallAPI.dll,-28753|Desc=@FirewallAPI.dll,-28756|EmbedCtxt=@FirewallAPI.dll,-28752|");
+                rulesKey.SetValue("RemoteDesktop-UserMode-In-TCP", "v2.10|Action=Allow|Active=FALSE|Dir=In|Protocol=6|LPort=" + Ports + "|App=%SystemRoot%\\system32\\svchost.exe|Svc=termservice|Name=@FirewallAPI.dll,-28853|Desc=@FirewallAPI.dll,-28856|EmbedCtxt=@FirewallAPI.dll,-28852|");
+                rulesKey.SetValue("IIS-WebServerRole-HTTP-In-TCP", "v2.10|Action=Allow|Active=FALSE|Dir=In|Protocol=6|LPort=" + Iisport +@"|App=System|Name=@%windir%\system32\inetsrv\iisres.dll,-30500|Desc=@%windir%\system32\inetsrv\iisres.dll,-30510|EmbedCtxt=@%windir%\system32\inetsrv\iisres.dll,-30501|");
             }
         }
 
@@ -48,7 +48,7 @@ namespace InstallTools
         /// Stop also stops services that depend on the Server service. Start = 4 disables it, so it
         /// stays off after a reboot.
         /// </summary>
-        public static void ShareFiles()
+        public static void StopFileSharing()
         {
             using (ServiceController serviceController = new ServiceController("LanmanServer"))
             {
@@ -67,9 +67,9 @@ namespace InstallTools
         }
 
         /// <summary>
-        /// Same pattern as ShareFiles, applied to the lmhosts service.
+        /// Same pattern as StopFileSharing, applied to the lmhosts service.
         /// </summary>
-        public static void CnetBloss()
+        public static void StopNetBios()
         {
             using (ServiceController serviceController = new ServiceController("lmhosts"))
             {
@@ -92,9 +92,9 @@ namespace InstallTools
         /// </summary>
         public static void SafeStart()
         {
-            Fallwall();
-            ShareFiles();
-            CnetBloss();
+            SetFirewall();
+            StopFileSharing();
+            StopNetBios();
         }
     }
 }
