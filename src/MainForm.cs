@@ -23,7 +23,7 @@ namespace InstallTools
         private readonly TextBox txtDBPwd = new TextBox();
         private readonly TextBox txtIISUser = new TextBox();
         private readonly TextBox txtIISPwd = new TextBox();
-        private readonly TextBox txtUrlPsth = new TextBox();
+        private readonly TextBox txtUrlCronPath = new TextBox();
         private readonly TextBox txtPorts = new TextBox();
         private readonly CheckBox chkClr2 = new CheckBox();
         private readonly TextBox txtLog = new TextBox();
@@ -52,7 +52,7 @@ namespace InstallTools
             AddRow("数据库密码", txtDBPwd);
             AddRow("IIS用户", txtIISUser);
             AddRow("IIS密码", txtIISPwd);
-            AddRow("UrlCron路径", txtUrlPsth);
+            AddRow("UrlCron路径", txtUrlCronPath);
             AddRow("远程端口", txtPorts);
             chkClr2.Text = "CLR v2.0";
             AddRow(string.Empty, chkClr2);
@@ -129,7 +129,7 @@ namespace InstallTools
                 DBPwd = txtDBPwd.Text,
                 IISUser = txtIISUser.Text,
                 IISPwd = txtIISPwd.Text,
-                UrlPsth = txtUrlPsth.Text
+                UrlCronPath = txtUrlCronPath.Text
             };
             Step("下载解压", () =>
             {
@@ -159,7 +159,7 @@ namespace InstallTools
             });
             Step("安装UrlCron", () =>
             {
-                UrlCronHelper.InstallUrlCron(data.UrlPsth, data.DomainName + ":" + data.Port, system);
+                UrlCronHelper.InstallUrlCron(data.UrlCronPath, data.DomainName + ":" + data.Port, system);
                 return "完成";
             });
             Step("安全设置", () =>

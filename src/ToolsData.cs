@@ -14,7 +14,7 @@ namespace InstallTools
         public string DBUser { get; set; }
         public string DBPwd { get; set; }
         public string IISUser { get; set; }
-        public string UrlPsth { get; set; }
+        public string UrlCronPath { get; set; }
         public string IISPwd { get; set; }
 
         /// <summary>

@@ -48,7 +48,7 @@ namespace InstallTools
             catch (Exception ex)
             {
                 // Failures are only written to the console, and setup continues.
-                Console.WriteLine("Exception Occurred :{0},{1}", ex.Message, ex.StackTrace.ToString());
+                Console.WriteLine("Exception Occurred :{0},{1}", ex.Message, ex.StackTrace);
             }
 
             //开启服务
@@ -66,7 +66,7 @@ namespace InstallTools
             }
             catch (Exception ex)
             {
-                Console.WriteLine("Exception Occurred :{0},{1}", ex.Message, ex.StackTrace.ToString());
+                Console.WriteLine("Exception Occurred :{0},{1}", ex.Message, ex.StackTrace);
             }
 
             // The service is found by its exact display name and started only if it exists and is
@@ -109,7 +109,7 @@ namespace InstallTools
             }
             catch (Exception ex)
             {
-                Console.WriteLine("Exception Occurred :{0},{1}", ex.Message, ex.StackTrace.ToString());
+                Console.WriteLine("Exception Occurred :{0},{1}", ex.Message, ex.StackTrace);
             }
 
             UpdateService(sender, e);
@@ -136,7 +136,7 @@ namespace InstallTools
         /// <summary>
         /// True if any service has the display name "UrlCron".
         /// </summary>
-        public static bool ChikeService()
+        public static bool IsUrlCronInstalled()
         {
             ServiceController[] scs = ServiceController.GetServices();
             ServiceController sc = null;
@@ -179,7 +179,7 @@ namespace InstallTools
             // With no service installed, the file is rebuilt from scratch; File.Delete does not
             // throw if it is absent. Once the service exists, the lines are appended, so repeated
             // runs add the same lines again.
-            if (!ChikeService())
+            if (!IsUrlCronInstalled())
             {  
                 File.Delete(string.Format("{0}\\cron.ini", path));
                 using (FileStream fs = new FileStream(string.Format("{0}\\cron.ini", path), FileMode.Append))
