@@ -13,7 +13,6 @@ namespace InstallTools
         /// </summary>
         public static void WriteFileBlock(string filePath, string sys)
         {
-            string url = string.Empty;
             string xml;
             // Config.xml is read from the program's folder; the node named by sys holds the URL.
             using (FileStream fs = new FileStream(AppDomain.CurrentDomain.BaseDirectory + @"Config.xml", FileMode.Open))
@@ -21,7 +20,6 @@ namespace InstallTools
                 using (StreamReader sr = new StreamReader(fs))
                 {
                     xml = sr.ReadToEnd();
-                    sr.Close();
                 }
             }
             XmlDocument doc = new XmlDocument();
@@ -30,7 +28,7 @@ namespace InstallTools
             doc.LoadXml(xml);
             XmlElement root = doc.DocumentElement;
             // Throws if no node matches sys; only the first match is used.
-            url = root.SelectNodes(sys)[0].InnerText.Trim();
+            string url = root.SelectNodes(sys)[0].InnerText.Trim();
             using (WebClient client = new WebClient())
             {
                 // Saves as filePath\sys.zip, overwriting any existing file.

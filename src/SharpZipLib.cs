@@ -7,17 +7,17 @@ namespace InstallTools
     /// </summary>
     public class SharpZipLib
     {
-        /// <param name="FileToZip">被压缩的文件名称</param>
-        /// <param name="ZipedFile">压缩后的文件名称</param>
+        /// <param name="zipFile">要解压的zip文件</param>
+        /// <param name="targetDirectory">解压到的目录</param>
         /// <returns></returns>
-        public static bool UNZipFile(string FileToZip, string ZipedFile)
+        public static bool UNZipFile(string zipFile, string targetDirectory)
         {
             try
             {
                 FastZip objZip = new FastZip();
                 objZip.CreateEmptyDirectories = true;
                 // An empty filter extracts every entry.
-                objZip.ExtractZip(FileToZip, ZipedFile, string.Empty);
+                objZip.ExtractZip(zipFile, targetDirectory, string.Empty);
                 return true;
             }
             catch
