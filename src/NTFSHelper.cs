@@ -20,7 +20,7 @@ namespace InstallTools
         /// <returns></returns>
         public static List<string> GetDirectoryAccountSecurity(string DirName)
         {
-            var getUserId = new List<string>();
+            var accounts = new List<string>();
             var objInfo = new DirectoryInfo(DirName);
 
             // A missing folder returns an empty list instead of throwing.
@@ -34,10 +34,10 @@ namespace InstallTools
                     // Exact, case-sensitive match, so only this spelling of the administrators
                     // group is left out.
                     if (rule.IdentityReference.Value != "BUILTIN\\Administrators")
-                        getUserId.Add(rule.IdentityReference.Value);
+                        accounts.Add(rule.IdentityReference.Value);
                 }
             }
-            return getUserId;
+            return accounts;
         }
         /// <summary>
         /// 列出某个文件夹的安全组
@@ -46,7 +46,7 @@ namespace InstallTools
         /// <returns></returns>
         public static List<string> GetDirectoryAccountSecurityAll(string DirName)
         {
-            var getUserId = new List<string>();
+            var accounts = new List<string>();
             var objInfo = new DirectoryInfo(DirName);
 
             if (objInfo.Exists)
@@ -55,10 +55,10 @@ namespace InstallTools
                 foreach (FileSystemAccessRule rule in objSecurity.GetAccessRules(true, true, typeof(NTAccount)))
                 {
                     // Unlike the method above, this keeps every account, administrators included.
-                    getUserId.Add(rule.IdentityReference.Value);
+                    accounts.Add(rule.IdentityReference.Value);
                 }
             }
-            return getUserId;
+            return accounts;
         }
 
         /// <summary>
@@ -77,21 +77,21 @@ namespace InstallTools
                 // RemoveAccessRuleAll matches only the identity and the Allow/Deny type. The
                 // FullControl given here does not limit what is removed, so every Allow rule and
                 // every Deny rule for the account goes.
-                FileSystemAccessRule rule = new FileSystemAccessRule(Account,
+                FileSystemAccessRule allowRule = new FileSystemAccessRule(Account,
                         FileSystemRights.FullControl,
                         AccessControlType.Allow);
-                FileSystemAccessRule rule1 = new FileSystemAccessRule(Account,
+                FileSystemAccessRule denyRule = new FileSystemAccessRule(Account,
                     FileSystemRights.FullControl,
                     AccessControlType.Deny);
 
-                InheritanceFlags nflag = InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit;
-                PropagationFlags pflage = PropagationFlags.NoPropagateInherit | PropagationFlags.InheritOnly;
-                aclConfig.AccessRuleFactory(userAccount, 983551, false, nflag, pflage, AccessControlType.Allow);
+                InheritanceFlags inheritFlag = InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit;
+                PropagationFlags propagationFlag = PropagationFlags.NoPropagateInherit | PropagationFlags.InheritOnly;
+                aclConfig.AccessRuleFactory(userAccount, 983551, false, inheritFlag, propagationFlag, AccessControlType.Allow);
 
                 // This removes explicit entries only. Entries inherited from the parent stay
                 // unless inheritance was cut first.
-                aclConfig.RemoveAccessRuleAll(rule);
-                aclConfig.RemoveAccessRuleAll(rule1);
+                aclConfig.RemoveAccessRuleAll(allowRule);
+                aclConfig.RemoveAccessRuleAll(denyRule);
                 folderInfo.SetAccessControl(aclConfig);
             }
         }
@@ -156,9 +156,8 @@ namespace InstallTools
             // throws.
             DirectorySecurity aclConfig = folderInfo.GetAccessControl();
 
-            InheritanceFlags inheritFlag = InheritanceFlags.None;
             // With PropagationFlags.None the rule covers the folder, its subfolders and its files.
-            inheritFlag = InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit;
+            InheritanceFlags inheritFlag = InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit;
             FileSystemAccessRule accessRole = new FileSystemAccessRule(Account, rights, inheritFlag, PropagationFlags.None, AccessControlType.Allow);
 
             // Add merges the rights into an existing Allow rule with the same account and flags
@@ -178,8 +177,7 @@ namespace InstallTools
             bool modified;
             DirectoryInfo folderInfo = new DirectoryInfo(FileName);
             DirectorySecurity aclConfig = folderInfo.GetAccessControl();
-            InheritanceFlags inheritFlag = InheritanceFlags.None;
-            inheritFlag = InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit;
+            InheritanceFlags inheritFlag = InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit;
             FileSystemAccessRule accessRole = new FileSystemAccessRule(Account, Rights, inheritFlag, PropagationFlags.None, AccessControlType.Allow);
             aclConfig.ModifyAccessRule(AccessControlModification.Add, accessRole, out modified);
             folderInfo.SetAccessControl(aclConfig);
