@@ -18,30 +18,30 @@ namespace InstallTools
         {
             // The list has 63 entries, and "v" appears twice, so it is picked twice as often as
             // the others.
-            List<string> list = new List<string>()
+            List<string> chars = new List<string>()
             { "f", "F", "G", "N", "A", "S", "D", "r", "d", "q", "v", "Z", "X", "5", "j", "k", "l", "0", "t", "y", "p", "a", "s", "R", "U", "4", "e", "V", "B", "T", "Y", "M", "u", "i", "x", "c", "v", "b", "n", "w", "H", "6", "E", "K", "L", "o", "g", "h", "J", "1", "2", "3", "W", "7", "8", "9", "z", "m", "Q", "I", "O", "P", "C" };
-            List<string> list2 = new List<string>() { "@" };
+            List<string> specialChars = new List<string>() { "@" };
 
             string pwd = string.Empty;
             using (RandomNumberGenerator random = RandomNumberGenerator.Create())
             {
                 // The '@' goes at position 0-15 of the result, so when length is 16 or less it may
                 // be left out.
-                int spe = NextRandom(random, 16);
+                int specialIndex = NextRandom(random, 16);
                 if (SpecialCharacters)
                 {
                     for (int i = 0; i < length; i++)
                     {
-                        // With the defaults this gives 31 list characters and one '@', e.g. spe =
+                        // With the defaults this gives 31 list characters and one '@', e.g. specialIndex =
                         // 3 puts it fourth.
-                        pwd += (i != spe ? list[NextRandom(random, list.Count)] : list2[NextRandom(random, list2.Count)]);
+                        pwd += (i != specialIndex ? chars[NextRandom(random, chars.Count)] : specialChars[NextRandom(random, specialChars.Count)]);
                     }
                 }
                 else
                 {
                     for (int i = 0; i < length; i++)
                     {
-                        pwd += list[NextRandom(random, list.Count)];
+                        pwd += chars[NextRandom(random, chars.Count)];
                     }
                 }
             }

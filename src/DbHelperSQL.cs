@@ -116,7 +116,7 @@ namespace InstallTools
         {
             // Names go in bracketed and quoted, e.g. dbName a]b becomes [a]]b] and files a]b.mdf;
             // size is in MB, and the log grows by 1 MB.
-            string sQLStringWithDB = string.Format("CREATE DATABASE {1} on primary (name={1},filename='{0}\\{2}.mdf',size=5, maxsize=unlimited,filegrowth=10%) log on (name={3},filename='{0}\\{2}_log.ldf',size=3,filegrowth=1)",
+            string createDatabaseSql = string.Format("CREATE DATABASE {1} on primary (name={1},filename='{0}\\{2}.mdf',size=5, maxsize=unlimited,filegrowth=10%) log on (name={3},filename='{0}\\{2}_log.ldf',size=3,filegrowth=1)",
                 QuoteLiteral(path), QuoteIdentifier(dbName), QuoteLiteral(dbName), QuoteIdentifier(dbName + "_log"));
             try
             {
@@ -124,7 +124,7 @@ namespace InstallTools
                 // of strConn.
                 using (SqlConnection connection = new SqlConnection(@"Data source = .;Integrated Security = SSPI;database=master"))
                 {
-                    using (SqlCommand sqlCommand = new SqlCommand(sQLStringWithDB, connection))
+                    using (SqlCommand sqlCommand = new SqlCommand(createDatabaseSql, connection))
                     {
                         connection.Open();
                         sqlCommand.ExecuteNonQuery();
@@ -146,17 +146,17 @@ namespace InstallTools
             // The order matters: the login must exist before it is mapped to the database user,
             // and only then can it join db_owner. The last step turns off password policy so the
             // generated password is accepted as is.
-            string[] sQLStringWithUser = new string[4]{string.Format("exec sp_addlogin '{0}', '{1}', '{2}'",QuoteLiteral(name),QuoteLiteral(pwd),QuoteLiteral(dbName)),
+            string[] createUserSqls = new string[4]{string.Format("exec sp_addlogin '{0}', '{1}', '{2}'",QuoteLiteral(name),QuoteLiteral(pwd),QuoteLiteral(dbName)),
             string.Format("exec sp_grantdbaccess N'{0}'",QuoteLiteral(name)),
              string.Format("exec sp_addrolemember N'db_owner', N'{0}'",QuoteLiteral(name)),
             string.Format("alter login {0} with password = '{1}'  unlock, check_policy = off, check_expiration = off",QuoteIdentifier(name),QuoteLiteral(pwd))};
             // Each statement runs separately with no transaction, so a failure leaves the steps
             // before it in place.
-            for (int i = 0; i < sQLStringWithUser.Length; i++)
+            for (int i = 0; i < createUserSqls.Length; i++)
             {
                 try
                 {
-                    DbHelperSQL.ExcuteNonQuery(sQLStringWithUser[i]);
+                    ExcuteNonQuery(createUserSqls[i]);
                 }
                 catch
                 {
